@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using Tenorshare.UI.Controls;
+using Peldabex.UI.Controls;
 using iAnyGo.Helper;
 using iAnyGo.Manager;
 

@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
 using Peldabex.Util;
+using NetUtils = Peldabex.Util.NetUtils;
 using iAnyGo.Manager;
 using WebLogWrapper;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using Common.Dialog.Resource;
 
 namespace iAnyGo.Pages
 {

@@ -8,14 +8,11 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Tenorshare.UI;
-using Tenorshare.UI.Command;
-using Tenorshare.Util;
-using Tenorshare.Util.Logger;
-using Tenorshare.Util.NetUtils;
-using Tenorshare.UI.Controls;
+using Peldabex.UI.Command;
+using Peldabex.Util;
+using Peldabex.Util.NetUtils;
+using Peldabex.UI.Controls;
 using Microsoft.Win32;
-using Tenorshare.Util.FileUtils;
 using Newtonsoft.Json;
 using WebLogWrapper;
 
@@ -199,7 +196,7 @@ namespace iAnyGo.Pages
                 if (DeviceManager.GetInstance().CurrentDevice.State == DeviceService.DeviceState.Normal || DeviceManager.GetInstance().CurrentDevice.State == DeviceService.DeviceState.Restore)
                 {
                     LeavePage = true;
-                    TenorshareFrame parent = VisualTreeHelper.GetParentObject<TenorshareFrame>(this, "mainFrame");
+                    PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                     PagesManager.GoToPage("/Pages/PageRestore.xaml", parent);
                 }
                 else if (ViewModelLocator.GetInstance().InstallComponent.IsNeedInstall() != ViewModel.InstallState.INSTALL_STATE_NONE)
@@ -248,7 +245,7 @@ namespace iAnyGo.Pages
                         else
                         {
                             LeavePage = true;
-                            TenorshareFrame parent = VisualTreeHelper.GetParentObject<TenorshareFrame>(this, "mainFrame");
+                            PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                             PagesManager.GoToPage("/Pages/PageBackup.xaml", parent);
                         }
                     }
@@ -270,7 +267,7 @@ namespace iAnyGo.Pages
                         else
                         {
                             LeavePage = true;
-                            TenorshareFrame parent = VisualTreeHelper.GetParentObject<TenorshareFrame>(this, "mainFrame");
+                            PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                             PagesManager.GoToPage("/Pages/PageRestore.xaml", parent);
                         }
                     }
@@ -573,7 +570,7 @@ namespace iAnyGo.Pages
                                 if (!DeviceManager.GetInstance().isMaskState && PagesManager.GetCurrentPage() == "/Pages/PageChooseFirmware.xaml")
                                 {
                                     LeavePage = true;
-                                    TenorshareFrame parent = VisualTreeHelper.GetParentObject<TenorshareFrame>(this, "mainFrame");
+                                    PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                                     PagesManager.GoToPage("/Pages/PageUpDown.xaml", parent);
                                 }
                                 break;
@@ -590,7 +587,7 @@ namespace iAnyGo.Pages
                                 if (WhetherGoBackupPage && PagesManager.GetCurrentPage() == "/Pages/PageChooseFirmware.xaml")
                                 {
                                     LeavePage = true;
-                                    TenorshareFrame parent = VisualTreeHelper.GetParentObject<TenorshareFrame>(this, "mainFrame");
+                                    PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                                     PagesManager.GoToPage("/Pages/PageBackup.xaml", parent);
                                 }
                                 break;
