@@ -8,7 +8,7 @@ fi
 dotnet build tests/iAnyGo.Tests.csproj -c Release -nologo -v q || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 out=$(mktemp)
-MONO_IOMAP=all mono "$runner" tests/bin/Release/net48/iAnyGo.Tests.dll -noappdomain -parallel none "$@" 2>&1 | tee "$out"
+MONO_IOMAP=all mono "$runner" tests/bin/Release/net48/iAnyGo.Tests.dll -parallel none "$@" 2>&1 | tee "$out"
 status=${PIPESTATUS[0]}
 summary=$(grep -E "Total: [0-9]+" "$out" | tail -1)
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')

@@ -16,7 +16,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Peldabex.UI.Command;
 using Peldabex.UI.Controls;
-using Peldabex.UI.MessageBox;
 using Peldabex.Util;
 using Peldabex.Util.NetUtils;
 using WebLogWrapper;
@@ -254,6 +253,7 @@ namespace iAnyGo.Dialog
 			// Trimming makes whitespace-only text count as empty, including the line break that a
 			// document's text ends with.
 			this.ContentText = textRange.Text.Trim();
+			this.ContentTextBinding = this.ContentText;
 			// Either field can change, so both handlers recompute the rule: message non-empty and
 			// email valid.
 			if (!string.IsNullOrEmpty(this.ContentText) && Verify.IsEmail(this.EmailText))

@@ -4,8 +4,8 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tenorshare.UI.Command;
-using Tenorshare.UI.Controls;
+using Peldabex.UI.Command;
+using Peldabex.UI.Controls;
 
 namespace iAnyGo.Dialog
 {
@@ -51,7 +51,8 @@ namespace iAnyGo.Dialog
         public MessageDialogType MessageBoxType
         {
             get { return messageBoxType; }
-            set { messageBoxType = value; }
+            // Shows the template keyed by the kind's name, or the general one for a kind without its own.
+            set { messageBoxType = value; message_presenter.ContentTemplate = (TryFindResource(value.ToString()) ?? FindResource("MessageTemplate")) as DataTemplate; }
         }
 
         public string Text

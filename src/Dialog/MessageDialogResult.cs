@@ -1,6 +1,4 @@
 using System.Windows;
-using Common.Dialog.Common;
-using Common.Dialog.Resource;
 using Peldabex.Util;
 
 namespace iAnyGo.Dialog

@@ -36,7 +36,7 @@ namespace iAnyGo.Helper
         /// <summary>
         /// Loads the cached plist if it exists, otherwise downloads it. The callback gets (true,
         /// null) on success or (false, message) on an exception. If the cached file fails to parse,
-        /// both files are deleted and the callback is not called on that path, so the next call
+        /// both files are deleted and the callback gets (false, message), so the next call
         /// finds no file and downloads again.
         /// </summary>
         private static void LoadVersion(Action<bool, string> result)
@@ -64,6 +64,7 @@ namespace iAnyGo.Helper
 
                                 //加载失败，巡量更新下
                                 RefushFirmversionInfo();
+                                result(false, ex.Message);
                             }
                         }
                     }

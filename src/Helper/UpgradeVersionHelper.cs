@@ -346,8 +346,9 @@ namespace iAnyGo.Helper
         public static CompareResult CompareFirmwareVersion(String version1, String version2)
         {
             // The result describes version1 relative to version2. The leading parts are compared
-            // as strings, so "9.3" ranks above "14.7". For the same leading part, a beta ranks
-            // below GM, which ranks below a release; e.g. "14.7beta2" against "14.7GM" gives Low.
+            // part by part as numbers (a missing part counts as 0), so "9.3" ranks below "14.7".
+            // For the same leading part, a beta ranks below GM, which ranks below a release; e.g.
+            // "14.7beta2" against "14.7GM" gives Low.
             try
             {
                 List<String> list1 = AnalyzeVersionString(version1);
@@ -362,14 +363,18 @@ namespace iAnyGo.Helper
                 bool GM_Version_1 = version1.ToLower().Contains("gm");
                 bool GM_Version_2 = version2.ToLower().Contains("gm");
 
+                int[] parts1 = list1.First().Split('.').Select(int.Parse).ToArray();
+                int[] parts2 = list2.First().Split('.').Select(int.Parse).ToArray();
+                int leading = Enumerable.Range(0, Math.Max(parts1.Length, parts2.Length)).Select(i => (i < parts1.Length ? parts1[i] : 0).CompareTo(i < parts2.Length ? parts2[i] : 0)).FirstOrDefault(c => c != 0);
+
                 //接下来的处理有几种状况
                 //一、 装有beta版本的设备
-                if (String.Compare((list1.First()), (list2.First())) > 0)
+                if (leading > 0)
                 {
                     return CompareResult.CompareResult_Height;
                 }
 
-                if (String.Compare((list1.First()), (list2.First())) < 0)
+                if (leading < 0)
                 {
                     return CompareResult.CompareResult_Low;
                 }

@@ -10,6 +10,9 @@ namespace iAnyGo.Manager
 
         //连接状态
         public int ConnectStatus { get; set; }
+
+        //Device state
+        public DeviceService.DeviceState State { get; set; }
     }
     //设备模式改变委托
     public delegate void ModeChangeEventHandler(Object sender, DeviceModeEventArg e);

@@ -132,6 +132,8 @@ namespace iAnyGo.Pages
 							_ViewModel.BackupTimer.IsEnabled = false;
 							_ViewModel.BackupTimer.Stop();
 						}
+						_ViewModel.FailReasonText = LanguageHelper.GetInstance().GetString("BackupState_Failed");
+						UpdateUI(BackupStep.BackupStep_Unsuc);
 						break;
 #region 磁盘空间不够
 					case DeviceService.BackupStatus.BackupStatus_NoEnoughSpace:
@@ -312,7 +314,7 @@ namespace iAnyGo.Pages
 			_ViewModel.ProgressText = LanguageHelper.GetInstance().UpdateText(_ViewModel.ProgressText);
 			// The failure text is always rebuilt from the BackupState_Failed key, whatever it
 			// showed before.
-			_ViewModel.FailReasonText = LanguageHelper.GetInstance().UpdateText("BackupState_Failed");
+			_ViewModel.FailReasonText = LanguageHelper.GetInstance().GetString("BackupState_Failed");
 		}
 
 		private void ButtonStop_Click(object sender, RoutedEventArgs e)

@@ -138,6 +138,7 @@ namespace iAnyGo.Pages
                     }
                 }
             };
+            dispatchTimer.Start();
 
             // Subscribed once per page instance, in the constructor. Every new instance adds
             // another handler to the shared network event.
@@ -199,7 +200,7 @@ namespace iAnyGo.Pages
                     PeldabexFrame parent = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
                     PagesManager.GoToPage("/Pages/PageRestore.xaml", parent);
                 }
-                else if (ViewModelLocator.GetInstance().InstallComponent.IsNeedInstall() != ViewModel.InstallState.INSTALL_STATE_NONE)
+                else if (ViewModelLocator.GetInstance().InstallComponent.IsNeedInstall() != IsNeedInstallType.None)
                 {
                     MessageDialog.Show(Application.Current.MainWindow, MessageDialogType.iTunesNotifyDialog, "");
                 }
@@ -544,9 +545,9 @@ namespace iAnyGo.Pages
             }
             _viewModel.CurrentRowInfo.IsChecked = true;
 
-            // Update Now is disabled for a row whose download state is Finished or whose verify
-            // state is Undefined, and enabled otherwise.
-            if (_viewModel.CurrentRowInfo.DownloadState == DownloadStatus.Finished || _viewModel.CurrentRowInfo.VerifyState == VerifyState.Undefined)
+            // Update Now is disabled while the row downloads or is being verified, and enabled
+            // otherwise.
+            if (_viewModel.CurrentRowInfo.DownloadState == DownloadStatus.Downloading || _viewModel.CurrentRowInfo.VerifyState == VerifyStatus.Verifying)
                 _viewModel.IsButtonUpdateNowEnable = false;
             else
                 _viewModel.IsButtonUpdateNowEnable = true;

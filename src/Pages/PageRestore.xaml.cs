@@ -154,12 +154,12 @@ namespace iAnyGo.Pages
                 }
                 // The plain downgrade panels apply only to a first attempt; after Try Again or
                 // Downgrade Again, IsReRestore routes the result to the advanced panels below.
-                if (bRestoreSuc == RepairSystemStatus.Succeed && IsReRestore == false && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE)
+                if (bRestoreSuc == RepairSystemStatus.Succeed && IsReRestore == false && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_DOWNGRADE_SUC);
                     DowngradeSuc.Visibility = System.Windows.Visibility.Visible;
                 }
-                if (bRestoreSuc == RepairSystemStatus.Failed && IsReRestore == false  && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE)
+                if (bRestoreSuc == RepairSystemStatus.Failed && IsReRestore == false  && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_DOWNGRADE_UNSUC);
 
@@ -178,8 +178,8 @@ namespace iAnyGo.Pages
 
                     DowngradeFailed.Visibility = System.Windows.Visibility.Visible;
                 }
-                // In Advance mode with IsReRestore false, both this block and the plain downgrade
-                // success block above match, so both panels become visible.
+                // Advance mode or a re-restore shows only the advanced panels; the plain downgrade
+                // blocks above skip Advance mode.
                 if (bRestoreSuc == RepairSystemStatus.Succeed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && 
                     (RestoreHelper.GetInstance().CurrentRestoreMode == RestoreMode.Advance || IsReRestore == true))
                 {
@@ -219,6 +219,12 @@ namespace iAnyGo.Pages
             // re-restore branches.
             IsReRestore = true;
             _ViewModel.DoRestore();
+        }
+
+        private void ButtonFeedBack_Click(object sender, RoutedEventArgs e)
+        {
+            WebLogHelper.WriteWebLog(UserOperations.FEEDBACK_AFTER_FAILED);
+            iAnyGo.Dialog.FeedbackDialog.ShowFeedbackDialog();
         }
 
         private void ButtonAdvancedDowngrade_Click(object sender, RoutedEventArgs e)
