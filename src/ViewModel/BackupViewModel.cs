@@ -79,18 +79,10 @@ namespace iAnyGo.ViewModel
             BackupPath = Path.Combine(SavePathManager.GetSaveFolderPath(FolderPathType.FOLDER_PATH_TYPE_BACKUP, 0), device.UniqueDeviceID + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss"));
             progress = 0;
             ProgressBarValue = 0;
-            try
+            if (new DriveInfo(Path.GetPathRoot(BackupPath)).AvailableFreeSpace < DeviceBackupHelper.GetInstance().GetBackupSize())
             {
-                if (new DriveInfo(Path.GetPathRoot(BackupPath)).AvailableFreeSpace < DeviceBackupHelper.GetInstance().GetBackupSize())
-                {
-                    BackupCallback?.Invoke(BackupStatus.BackupStatus_NoEnoughSpace);
-                    return;
-                }
-            }
-            catch (IOException ex)
-            {
-                // No device to measure: the backup below reports the failure.
-                LogHelper.WriteLog(ex);
+                BackupCallback?.Invoke(BackupStatus.BackupStatus_NoEnoughSpace);
+                return;
             }
             BackupTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
             BackupTimer.Tick += (s, e) =>

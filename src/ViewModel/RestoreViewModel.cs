@@ -37,7 +37,7 @@ namespace iAnyGo.ViewModel
 
         public RepairSystemStep RepairStep { get; private set; } = RepairSystemStep.STEP_VERIFY;
 
-        // True for a ProductVersion whose restore has started and not finished.
+        // True for a ProductVersion whose restore has started and not finished successfully.
         public Dictionary<string, bool> RestoreRecordDict { get; } = new Dictionary<string, bool>();
 
         public string ReibootDownloadUrl { get; set; }
@@ -81,8 +81,8 @@ namespace iAnyGo.ViewModel
             RestoreRecordDict[productVersion] = true;
             Task.Factory.StartNew(() =>
             {
-                RestoreHelper.GetInstance().Restore(firmwarePath);
-                RestoreRecordDict[productVersion] = false;
+                // A failed restore stays recorded, so that the device entering recovery mode resumes it.
+                RestoreRecordDict[productVersion] = !RestoreHelper.GetInstance().Restore(firmwarePath);
             });
         }
 

@@ -50,10 +50,11 @@ namespace DeviceService
             stopRequested = true;
         }
 
-        // Bytes of user data a backup copies.
+        // Bytes of user data a backup copies; none without a device.
         public long GetBackupSize()
         {
-            return DeviceMonitor.GetInstance().GetUserFiles().Sum(f => new FileInfo(f).Length);
+            DeviceMonitor monitor = DeviceMonitor.GetInstance();
+            return monitor.Read() == null ? 0 : monitor.GetUserFiles().Sum(f => new FileInfo(f).Length);
         }
 
         // Copies the user data into folder, reporting percent done; blocks until done, stopped or failed.

@@ -95,12 +95,12 @@ namespace DeviceService
                 try
                 {
                     info = Read();
-                    // An empty file is one caught while it is written: read it again on the next tick.
                     if (info == null && File.Exists(InfoFile))
                         return;
                 }
                 catch (Exception)
                 {
+                    // An empty or broken file is one caught while it is written: it is read again on the next tick.
                     return;
                 }
                 string current = JsonConvert.SerializeObject(info);
