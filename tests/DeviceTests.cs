@@ -148,12 +148,24 @@ namespace iAnyGo.Tests
             Assert.False(File.Exists(Path.Combine(viewModel.BackupPath, "Video.mov")));
         }
 
+        [Fact]
+        public void FirmwareListSplitsIntoVersionsAboveAndBelowTheDevicesOwn()
+        {
+            // The shipped Config\firmware_list_test.json answers when the vendor's server can't be reached.
+            WriteDevice("Normal");
+            Assert.True(SpinWait.SpinUntil(() => DeviceManager.GetInstance().CurrentDevice.BuildVersion == "18F72", 5000));
+
+            Assert.Equal("15.0 14.7.1", string.Join(" ", UpgradeVersionHelper.GetUpgradeFirmwareVersionInfo().Select(f => f.FirmwareVersion)));
+            Assert.Equal("14.4 13.7", string.Join(" ", UpgradeVersionHelper.GetDowngradeFirmwareVersionInfo().Select(f => f.FirmwareVersion)));
+            Assert.Equal("14.6", UpgradeVersionHelper.CurrentVersion);
+        }
+
         [Theory]
         [InlineData(RestoreMode.Normal, true)]
         [InlineData(RestoreMode.Advance, false)]
         public void RestoreLeavesTheDeviceOnTheFirmwareAndErasesUserDataOnlyInAdvanceMode(RestoreMode mode, bool kept)
         {
-            WriteDevice("Normal");
+            WriteDevice("Trusted");
             string userFile = WriteUserFile("Notes", "Note1.txt");
             RestoreHelper helper = RestoreHelper.GetInstance();
             List<RepairSystemStatus> statuses = new List<RepairSystemStatus>();
@@ -174,7 +186,7 @@ namespace iAnyGo.Tests
             DeviceInfo device = DeviceManager.GetInstance().CurrentDevice;
             Assert.Equal("15.0", device.OSVersion);
             Assert.Equal("19A346", device.BuildVersion);
-            Assert.Equal(DeviceState.Normal, device.State);
+            Assert.Equal(DeviceState.Trusted, device.State);
             Assert.Equal(kept, File.Exists(userFile));
             Assert.False(DeviceManager.GetInstance().isMaskState);
         }

@@ -37,7 +37,7 @@ namespace iAnyGo.Dialog
         public MessageDialog()
         {
             InitializeComponent();
-            // The ContentControl passes this window to the template, so the Text and command
+            // The ContentPresenter passes this window to the template, so the Text and command
             // bindings resolve here.
             this.DataContext = this;
         }

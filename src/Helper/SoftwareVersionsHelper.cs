@@ -204,7 +204,7 @@ namespace iAnyGo.Helper
                      if (suc)
                      {
                          FirmwareInfo info = node.Where(root => root.Key.Equals("MobileDeviceSoftwareVersionsByVersion")).
-                                            Select(firmware => new FirmwareInfo { FirmwareURL = (string)"https://ipsw.download/ipsw/ipod_ipsw_5.0_9A334_Restore.ipsw", FirmwareSize = 0, FirmwareVersion = deviceType, FirmwareSHA1 = deviceType, FirmwareBuildVersion = deviceType }).
+                                            SelectMany(firmware => ReadRestores(firmware.Value, deviceType)).
                             MaxFilter(new VersionFilter( deviceType));
                          result(true, info, null);
 
@@ -231,7 +231,7 @@ namespace iAnyGo.Helper
                     if (suc)
                     {
                         List<FirmwareInfo> info = node.Where(root => root.Key.Equals("MobileDeviceSoftwareVersionsByVersion")).
-                                                 Select(firmware => new FirmwareInfo { FirmwareURL = deviceType, FirmwareSize = 0, FirmwareVersion = deviceType, FirmwareSHA1 = deviceType, FirmwareBuildVersion = deviceType }).ToList().Distinct().ToList();
+                                                 SelectMany(firmware => ReadRestores(firmware.Value, deviceType)).ToList().Distinct().ToList();
 
 
 
@@ -244,6 +244,22 @@ namespace iAnyGo.Helper
                 });
             }
            
+        }
+
+        /// <summary>
+        /// The Restore entries of deviceType under MobileDeviceSoftwareVersionsByVersion: each
+        /// entry's MobileDeviceSoftwareVersions, then the device type, then each build. The plist
+        /// has no size, so it stays 0.
+        /// </summary>
+        private static IEnumerable<FirmwareInfo> ReadRestores(PNode versions, string deviceType)
+        {
+            Func<PNode, string, PNode> child = (dict, key) => dict is DictionaryNode && ((DictionaryNode)dict).ContainsKey(key) ? ((DictionaryNode)dict)[key] : null;
+            Func<PNode, string, string> text = (dict, key) => (child(dict, key) as StringNode)?.Value;
+            return (versions as DictionaryNode ?? Enumerable.Empty<KeyValuePair<string, PNode>>()).
+                Select(entry => child(child(entry.Value, "MobileDeviceSoftwareVersions"), deviceType) as DictionaryNode).
+                Where(builds => builds != null).
+                SelectMany(builds => builds.Select(build => child(build.Value, "Restore")).Where(restore => restore != null)).
+                Select(restore => new FirmwareInfo { FirmwareURL = text(restore, "FirmwareURL"), FirmwareSize = 0, FirmwareVersion = text(restore, "ProductVersion"), FirmwareSHA1 = text(restore, "FirmwareSHA1"), FirmwareBuildVersion = text(restore, "ProductVersion") + " (" + text(restore, "BuildVersion") + ")" });
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,7 +24,7 @@ namespace iAnyGo.Helper
         private static String versionPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Config\firmware_list_test.json");
         private static String DownloadUrl = @"https://www.vendor-downloads.example/downloads/extra/firmware_list_test.json";
 
-        private static ResourceDictionary ResDict = new ResourceDictionary();   //获得总的版本列表
+        private static Hashtable ResDict = new Hashtable();   //获得总的版本列表
         private static List<FirmwareInfo> CurrentDeviceFirmwareInfoList = new List<FirmwareInfo>();     //保存当前device的版本列表
         private static List<FirmwareInfo> UpgradeFirmwareInfoList = new List<FirmwareInfo>();          //保存比当前版本高的版本列表
         private static List<FirmwareInfo> DowngradeFirmwareInfoList = new List<FirmwareInfo>();    //保存比当前版本低的版本列表
@@ -82,10 +83,10 @@ namespace iAnyGo.Helper
                         JsonSerializer ser = new JsonSerializer();
                         JsonReader reader = new JsonTextReader(sr);
 
-                        ResourceDictionary files = new ResourceDictionary();
+                        Hashtable files = new Hashtable();
                         // ResDict is replaced only by a successful parse; on failure the previous
                         // dictionary stays and false is returned.
-                        ResDict = ser.Deserialize<ResourceDictionary>(reader);
+                        ResDict = ser.Deserialize<Hashtable>(reader);
                         return true;
                     }
                     catch (Exception ex)

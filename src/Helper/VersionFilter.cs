@@ -5,22 +5,19 @@ using System.Linq;
 namespace iAnyGo.Helper
 {
     /// <summary>
-    /// Accepts the firmware entries read for one device type: SoftwareVersionsHelper fills each
-    /// entry it reads with the device type it was asked for, so an entry is accepted when it has a
-    /// download URL and its version names that type.
+    /// Accepts the firmware entries that SoftwareVersionsHelper read for one device type when they
+    /// have a download URL.
     /// </summary>
     public class VersionFilter
     {
-        private readonly string deviceType;
-
+        // The entries are read for deviceType already.
         public VersionFilter(string deviceType)
         {
-            this.deviceType = deviceType;
         }
 
         public bool Accept(FirmwareInfo info)
         {
-            return info != null && !String.IsNullOrEmpty(info.FirmwareURL) && info.FirmwareVersion == deviceType;
+            return info != null && !String.IsNullOrEmpty(info.FirmwareURL);
         }
     }
 

@@ -20,12 +20,13 @@ namespace iAnyGo.Manager
         }
 
         /// <summary>
-        /// The uri of the page shown, such as "/Pages/PageBackup.xaml".
+        /// The uri of the page shown, such as "/Pages/PageBackup.xaml". The frame gives it relative
+        /// to the application's base, without the leading slash.
         /// </summary>
         public static string GetCurrentPage()
         {
             Uri source = MainFrame.CurrentSource;
-            return source == null ? null : source.OriginalString;
+            return source == null ? null : "/" + source.OriginalString.TrimStart('/');
         }
     }
 }

@@ -107,8 +107,8 @@ namespace iAnyGo.Pages
                 else if (!e.IsAvailable)
                 {
 
-                    // A single dialog instance is reused for every outage. The IsLoaded check
-                    // keeps a second modal from opening while one is already showing.
+                    // A closed window can't be shown again, so each outage gets a new dialog. The
+                    // IsLoaded check keeps a second modal from opening while one is already showing.
                     if (downloadOutTimeDialog == null)
                     {
                         downloadOutTimeDialog = new MessageDialog();
@@ -118,7 +118,10 @@ namespace iAnyGo.Pages
                         downloadOutTimeDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     }
                     if (!downloadOutTimeDialog.IsLoaded)
+                    {
                         downloadOutTimeDialog.ShowDialog();
+                        downloadOutTimeDialog = null;
+                    }
                 }
             });
 

@@ -62,6 +62,7 @@ namespace iAnyGo.Pages
                     Tb_ResoreWarning.Text = LanguageHelper.GetInstance().GetString("PageRestoreDowngrade_Note");
                 }
                 UpdateTb_NoteCheck();
+                Tb_TryReiboot.Text = LanguageHelper.GetInstance().GetString("PageUpFailed_TryReiboot");
 
                 // Removing each handler before adding it keeps repeated loads from subscribing
                 // twice.

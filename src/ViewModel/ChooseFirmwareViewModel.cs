@@ -152,7 +152,8 @@ namespace iAnyGo.ViewModel
         /// </summary>
         public void InitFirmwareInfoList()
         {
-            string folder = SavePathManager.GetSaveFolderPath(FolderPathType.FOLDER_PATH_TYPE_DOWNLOAD, 0);
+            // The folder that the page's "Open folder" link opens.
+            string folder = SavePathManager.GetSaveFolderPath(FolderPathType.FOLDER_PATH_TYPE_IMPROT, 0);
             Dictionary<string, string> config;
             lock (_configLock)
             {
@@ -160,6 +161,9 @@ namespace iAnyGo.ViewModel
             }
             UpgradeRowInfoList = upgradeFirmwareList.Select(info => CreateRow(info, folder, config)).ToList();
             DowngradeRowInfoList = downgradeFirmwareList.Select(info => CreateRow(info, folder, config)).ToList();
+            // Each list starts with its first row checked, so the page has a row to reselect.
+            if (UpgradeRowInfoList.Count > 0) UpgradeRowInfoList[0].IsChecked = true;
+            if (DowngradeRowInfoList.Count > 0) DowngradeRowInfoList[0].IsChecked = true;
             rowsDeviceKey = DeviceManager.GetInstance().CurrentDevice.UniqueDeviceID + DeviceManager.GetInstance().CurrentDevice.BuildVersion;
         }
 

@@ -49,6 +49,13 @@ namespace iAnyGo.ViewModel
             set { progressText = value; OnPropertyChanged("ProgressText"); }
         }
 
+        private double progressBarValue = 0;
+        public double ProgressBarValue
+        {
+            get { return progressBarValue; }
+            set { progressBarValue = value; OnPropertyChanged("ProgressBarValue"); }
+        }
+
         private string imagePath;
         public string ImagePath
         {
@@ -64,6 +71,7 @@ namespace iAnyGo.ViewModel
                 string key = RepairStep == RepairSystemStep.STEP_DECOMPRESSION ? "Restore_Decompressing" : "Restore_Repairing";
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
+                    ProgressBarValue = e.Progress;
                     ProgressText = string.Format(LanguageHelper.GetInstance().GetString(key), (int)e.Progress);
                     RestoreResultCallBack?.Invoke(RepairSystemStatus.Repairing);
                 });

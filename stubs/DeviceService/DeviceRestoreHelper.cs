@@ -1,5 +1,5 @@
 // Stand-in for the vendor's device library: restores an extracted firmware onto the simulated
-// device, which then reports the firmware's version and build.
+// device, which then reports the firmware's version and build in the state it had before.
 using System;
 using System.IO;
 using Peldabex.Util.PListNet;
@@ -41,6 +41,7 @@ namespace DeviceService
             using (Stream stream = File.OpenRead(plistFile))
                 plist = (DictionaryNode)PList.Load(stream);
 
+            DeviceState before = device.State;
             device.State = DeviceState.Recovery;
             monitor.Write(device);
             progress(10);
@@ -54,7 +55,8 @@ namespace DeviceService
             progress(50);
             device.OSVersion = ((StringNode)plist["ProductVersion"]).Value;
             device.BuildVersion = ((StringNode)plist["ProductBuildVersion"]).Value;
-            device.State = DeviceState.Normal;
+            // The device comes back up in the state it had before the restore.
+            device.State = before;
             monitor.Write(device);
             progress(100);
             return true;
