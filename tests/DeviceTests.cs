@@ -32,9 +32,9 @@ namespace iAnyGo.Tests
             File.Delete(firmwareFile);
         }
 
-        private void WriteDevice(string state)
+        private void WriteDevice(string state, string productVersion = "iPhone12,1")
         {
-            File.WriteAllText(Path.Combine(deviceFolder, "Device.json"), JsonConvert.SerializeObject(new { UniqueDeviceID = "TEST-0001", DeviceName = "Test iPhone", DeviceType = "iPhone 11", ProductVersion = "iPhone12,1", OSVersion = "14.6", BuildVersion = "18F72", State = state }));
+            File.WriteAllText(Path.Combine(deviceFolder, "Device.json"), JsonConvert.SerializeObject(new { UniqueDeviceID = "TEST-0001", DeviceName = "Test iPhone", DeviceType = "iPhone 11", ProductVersion = productVersion, OSVersion = "14.6", BuildVersion = "18F72", State = state }));
         }
 
         private string WriteUserFile(string folder, string name)
@@ -158,6 +158,11 @@ namespace iAnyGo.Tests
             Assert.Equal("15.0 14.7.1", string.Join(" ", UpgradeVersionHelper.GetUpgradeFirmwareVersionInfo().Select(f => f.FirmwareVersion)));
             Assert.Equal("14.4 13.7", string.Join(" ", UpgradeVersionHelper.GetDowngradeFirmwareVersionInfo().Select(f => f.FirmwareVersion)));
             Assert.Equal("14.6", UpgradeVersionHelper.CurrentVersion);
+
+            // A device the list lacks gets no entries, not those of the device before it.
+            WriteDevice("Normal", "iPad8,1");
+            Assert.True(SpinWait.SpinUntil(() => DeviceManager.GetInstance().CurrentDevice.ProductVersion == "iPad8,1", 5000));
+            Assert.Empty(UpgradeVersionHelper.GetUpgradeFirmwareVersionInfo());
         }
 
         [Theory]

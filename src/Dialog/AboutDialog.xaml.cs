@@ -33,9 +33,9 @@ namespace iAnyGo.Dialog
 
             // The last write time is shown as the build date.
             DateTime modifyTime = File.GetLastWriteTime(this.GetType().Assembly.Location);
-            // Uses the app language's short pattern, not the thread culture; e.g. "dd.MM.yyyy"
-            // builds "{0:dd.MM.yyyy}".
-            this.tb_Date.Text = string.Format("{0:" + LanguageHelper.GetInstance().CurrentLanguage.LanguageCulture.DateTimeFormat.ShortDatePattern + "}", modifyTime);
+            // Uses the app language's short pattern, separators and names, not the thread
+            // culture's; e.g. "dd.MM.yyyy" builds "{0:dd.MM.yyyy}".
+            this.tb_Date.Text = string.Format(LanguageHelper.GetInstance().CurrentLanguage.LanguageCulture, "{0:" + LanguageHelper.GetInstance().CurrentLanguage.LanguageCulture.DateTimeFormat.ShortDatePattern + "}", modifyTime);
 
             var linkURl = VersionManager.GetInstance().GetCurrentVersionLinkInfo("home").ToString();
             this.link_Home.Text=linkURl;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -34,8 +35,8 @@ namespace iAnyGo.Helper
         /// </summary>
         public static String CurrentVersion = string.Empty;
         /// <summary>
-        /// Holds the entries for the current product version. It keeps the previous value when the
-        /// product version is null or not in the list.
+        /// Holds the entries for the current product version. It is empty when the product version
+        /// is null or not in the list.
         /// </summary>
         private static JArray ResDictList = new JArray();
         /// <summary>
@@ -189,12 +190,15 @@ namespace iAnyGo.Helper
                     DowngradeFirmwareInfoList.Clear();
                     CurrentVersion = String.Empty;
 
-                    // A missing product version or key leaves ResDictList as it was from the last
-                    // call.
+                    // A missing product version or key leaves ResDictList empty, so no entries of
+                    // an earlier device are offered.
                     if (Manager.DeviceManager.GetInstance().CurrentDevice.ProductVersion != null && ResDict.Contains(Manager.DeviceManager.GetInstance().CurrentDevice.ProductVersion))
                         ResDictList = (JArray)ResDict[Manager.DeviceManager.GetInstance().CurrentDevice.ProductVersion];
                     else
+                    {
+                        ResDictList = new JArray();
                         LogHelper.WriteLog("Current device product version is null.");
+                    }
 
                     foreach (var token in ResDictList)
                     {
@@ -242,39 +246,43 @@ namespace iAnyGo.Helper
             // Returns null when the list is unavailable and an empty list when nothing is higher.
             List<FirmwareInfo> upList = new List<FirmwareInfo>();
 
-            //首先获得该device所需信息
-            if (!GetFirmwareVersionInfo()) return null;
-
-            LogHelper.WriteLog("Compare firmwares to get upgrade firmware version list start...");
-
-            foreach (var firmware in CurrentDeviceFirmwareInfoList)
+            // The lock keeps another call from clearing the shared list while it is read.
+            lock (_lock)
             {
-                // With no matched version, this compares the build inside the parentheses of
-                // ios_version with the device build as plain strings, not as numbers.
-                if (String.IsNullOrEmpty(CurrentVersion))
+                //首先获得该device所需信息
+                if (!GetFirmwareVersionInfo()) return null;
+
+                LogHelper.WriteLog("Compare firmwares to get upgrade firmware version list start...");
+
+                foreach (var firmware in CurrentDeviceFirmwareInfoList)
                 {
-                    int index_1 = firmware.FirmwareBuildVersion.IndexOf("(");
-                    int index_2 = firmware.FirmwareBuildVersion.IndexOf(")");
-                    if (index_1 != -1 && index_2 != -1)
+                    // With no matched version, this compares the build inside the parentheses of
+                    // ios_version with the device build, their numbers as numbers.
+                    if (String.IsNullOrEmpty(CurrentVersion))
                     {
-                        String build = firmware.FirmwareBuildVersion.Substring(index_1+1, index_2 - index_1-1);
-                        if (String.Compare(build, Manager.DeviceManager.GetInstance().CurrentDevice.BuildVersion) > 0)
+                        int index_1 = firmware.FirmwareBuildVersion.IndexOf("(");
+                        int index_2 = firmware.FirmwareBuildVersion.IndexOf(")");
+                        if (index_1 != -1 && index_2 != -1)
                         {
-                            upList.Add(firmware);
+                            String build = firmware.FirmwareBuildVersion.Substring(index_1+1, index_2 - index_1-1);
+                            if (String.Compare(NumericOrderKey(build), NumericOrderKey(Manager.DeviceManager.GetInstance().CurrentDevice.BuildVersion)) > 0)
+                            {
+                                upList.Add(firmware);
+                            }
                         }
+
+
+                    }
+                    else
+                    {
+                        // CompareResult_Low means CurrentVersion is below this entry, so the entry
+                        // counts as an upgrade.
+                        if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Low)
+                            upList.Add(firmware);
                     }
 
 
                 }
-                else
-                {
-                    // CompareResult_Low means CurrentVersion is below this entry, so the entry
-                    // counts as an upgrade.
-                    if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Low)
-                        upList.Add(firmware);
-                }
-
-
             }
 
             return upList;
@@ -288,47 +296,50 @@ namespace iAnyGo.Helper
         {
             List<FirmwareInfo> downList = new List<FirmwareInfo>();
 
-            if (!GetFirmwareVersionInfo()) return null;
-
-            LogHelper.WriteLog("Compare firmwares to get downgrade firmware version list start...");
-
-            FirmwareInfo currentFirmwareInfo = null;
-            foreach (var firmware in CurrentDeviceFirmwareInfoList)
+            lock (_lock)
             {
-                if (String.IsNullOrEmpty(CurrentVersion))
+                if (!GetFirmwareVersionInfo()) return null;
+
+                LogHelper.WriteLog("Compare firmwares to get downgrade firmware version list start...");
+
+                FirmwareInfo currentFirmwareInfo = null;
+                foreach (var firmware in CurrentDeviceFirmwareInfoList)
                 {
-                    int index_1 = firmware.FirmwareBuildVersion.IndexOf("(");
-                    int index_2 = firmware.FirmwareBuildVersion.IndexOf(")");
-                    if (index_1 != -1 && index_2 != -1)
+                    if (String.IsNullOrEmpty(CurrentVersion))
                     {
-                        String build = firmware.FirmwareBuildVersion.Substring(index_1 + 1, index_2 - index_1 - 1);
-                        if (String.Compare(build, Manager.DeviceManager.GetInstance().CurrentDevice.BuildVersion) < 0)
+                        int index_1 = firmware.FirmwareBuildVersion.IndexOf("(");
+                        int index_2 = firmware.FirmwareBuildVersion.IndexOf(")");
+                        if (index_1 != -1 && index_2 != -1)
+                        {
+                            String build = firmware.FirmwareBuildVersion.Substring(index_1 + 1, index_2 - index_1 - 1);
+                            if (String.Compare(NumericOrderKey(build), NumericOrderKey(Manager.DeviceManager.GetInstance().CurrentDevice.BuildVersion)) < 0)
+                                downList.Add(firmware);
+                        }
+
+                    }
+                    else
+                    {
+                        // CompareResult_Height means CurrentVersion is above this entry, so the entry
+                        // counts as a downgrade.
+                        if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Height)
                             downList.Add(firmware);
+
+                        // Remembers the entry equal to the current version, but only when the current
+                        // version is not a beta.
+                        if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Equal && CurrentVersion.IndexOf("beta") == -1)
+                            currentFirmwareInfo = firmware;
                     }
 
+
+                    LogHelper.WriteLog(firmware.FirmwareVersion);
                 }
-                else
+
+                // When nothing is lower, the current version itself is offered, so the list is not
+                // empty.
+                if (downList.Count == 0 && currentFirmwareInfo != null)
                 {
-                    // CompareResult_Height means CurrentVersion is above this entry, so the entry
-                    // counts as a downgrade.
-                    if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Height)
-                        downList.Add(firmware);
-
-                    // Remembers the entry equal to the current version, but only when the current
-                    // version is not a beta.
-                    if (CompareFirmwareVersion(CurrentVersion, firmware.FirmwareVersion) == CompareResult.CompareResult_Equal && CurrentVersion.IndexOf("beta") == -1)
-                        currentFirmwareInfo = firmware;
+                    downList.Add(currentFirmwareInfo);
                 }
-
-
-                LogHelper.WriteLog(firmware.FirmwareVersion);
-            }
-
-            // When nothing is lower, the current version itself is offered, so the list is not
-            // empty.
-            if (downList.Count == 0 && currentFirmwareInfo != null)
-            {
-                downList.Add(currentFirmwareInfo);
             }
 
             LogHelper.WriteLog("end!");
@@ -383,13 +394,13 @@ namespace iAnyGo.Helper
                 if (Beta_Version_1 && Beta_Version_2)
                 {
                     // Two betas with the same leading part compare by suffix, e.g. "2" against "3"
-                    // gives Low.
-                    if (String.Compare((list1.Last()), (list2.Last())) > 0)
+                    // or "10" gives Low.
+                    if (String.Compare(NumericOrderKey(list1.Last()), NumericOrderKey(list2.Last())) > 0)
                     {
                         return CompareResult.CompareResult_Height;
                     }
 
-                    if (String.Compare((list1.Last()), (list2.Last())) < 0)
+                    if (String.Compare(NumericOrderKey(list1.Last()), NumericOrderKey(list2.Last())) < 0)
                     {
                         return CompareResult.CompareResult_Low;
                     }
@@ -413,6 +424,15 @@ namespace iAnyGo.Helper
                 return CompareResult.CompareResult_Low;
             }
 
+        }
+
+        /// <summary>
+        /// Pads each run of digits to ten places, so texts compare by their numbers: build "18G69"
+        /// ranks below "18G100". Null counts as empty.
+        /// </summary>
+        private static String NumericOrderKey(String text)
+        {
+            return Regex.Replace(text ?? String.Empty, @"\d+", digits => digits.Value.PadLeft(10, '0'));
         }
 
         /// <summary>

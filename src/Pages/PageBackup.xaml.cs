@@ -63,8 +63,9 @@ namespace iAnyGo.Pages
 			if (!LeavePage)
 			{
 				// Loaded can fire again when the page is shown again; the early-leave path below
-				// keeps the backup from restarting then.
-				_ViewModel.BackupCallback += new Action<DeviceService.BackupStatus>(ds);
+				// keeps the backup from restarting then. Assigned, not added, so the shared view
+				// model answers only this page, however many pages came before it.
+				_ViewModel.BackupCallback = new Action<DeviceService.BackupStatus>(ds);
 
 				// The animation is started only once for the life of this control.
 				if (!StoryboardTranslationIsPlaying)

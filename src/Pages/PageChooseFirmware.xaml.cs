@@ -31,6 +31,7 @@ namespace iAnyGo.Pages
         private readonly string FirmwareInfoFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\FirmwareConfig.json");
         private readonly string ConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\Config.json");
         MessageDialog downloadOutTimeDialog = null;
+        private static EventHandler<NetworkStatusChangedArgs> networkHandler;
         TrustDialog trustDialog = null;
 
         public PageChooseFirmware()
@@ -100,8 +101,10 @@ namespace iAnyGo.Pages
                     if (downloadOutTimeDialog != null && downloadOutTimeDialog.IsLoaded)
                     {
                         // Once the network is back, the modal retry prompt is closed without
-                        // asking the user.
+                        // asking the user, and the download is tried again: the timer below
+                        // retries only while the prompt shows.
                         downloadOutTimeDialog.Close();
+                        this._viewModel.DownloadFirmwareCommand.Execute(null);
                     }
                 }
                 else if (!e.IsAvailable)
@@ -143,11 +146,14 @@ namespace iAnyGo.Pages
             };
             dispatchTimer.Start();
 
-            // Subscribed once per page instance, in the constructor. Every new instance adds
-            // another handler to the shared network event.
-            NetworkStatus.AvailabilityChanged += NetworkStatus_AvailabilityChanged;
+            // Subscribed once per page instance, in the constructor. Each new instance removes
+            // the handler of the page before it, and replaces its view-model callbacks, so only
+            // the page shown answers.
+            NetworkStatus.AvailabilityChanged -= networkHandler;
+            networkHandler = NetworkStatus_AvailabilityChanged;
+            NetworkStatus.AvailabilityChanged += networkHandler;
 
-            _viewModel.DownloadOutTime += p =>
+            _viewModel.DownloadOutTime = p =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
@@ -155,7 +161,7 @@ namespace iAnyGo.Pages
                                               );
             };
 
-            _viewModel.LowDiskSpacCallBack += delegate(long usrSize, long totalSize)
+            _viewModel.LowDiskSpacCallBack = delegate(long usrSize, long totalSize)
             {
                 // Downloading is paused first so no more data is written while the dialog waits
                 // for the user. It is then stopped once the dialog is dismissed.
@@ -307,11 +313,12 @@ namespace iAnyGo.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // LeavePage is set before navigating away. When the page is shown again, Loaded skips
-            // the reload once and resets the flag, so the list and the selection stay as they
-            // were.
-            if (!LeavePage)
+            // LeavePage is set before navigating away. When the page is shown again for the same
+            // restore type, Loaded skips the reload once and resets the flag, so the list and the
+            // selection stay as they were; another restore type reloads the list and the title.
+            if (!LeavePage || _viewModel.CurrentRestoreType != RestoreHelper.GetInstance().CurrentRestoreType)
             {
+                LeavePage = false;
                 _viewModel.CurrentRestoreType = RestoreHelper.GetInstance().CurrentRestoreType;
 
                 // The callback is static and is replaced on every load. Only the latest page

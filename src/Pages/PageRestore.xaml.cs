@@ -27,7 +27,8 @@ namespace iAnyGo.Pages
             InitializeComponent();
             _ViewModel = RestoreViewModel.GetInstance();
             this.DataContext = _ViewModel;
-            _ViewModel.RestoreResultCallBack += (p) =>
+            // Assigned, not added: the shared view model answers only the page made last.
+            _ViewModel.RestoreResultCallBack = (p) =>
             {
                 UpdateRestoreUI(p);
             };

@@ -66,14 +66,14 @@ namespace iAnyGo.ViewModel
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Raised with the row when its download stalls or breaks off; its partial file stays.
+        /// Called with the row when its download stalls or breaks off; its partial file stays.
         /// </summary>
-        public event Action<DataGridRowInfo> DownloadOutTime;
+        public Action<DataGridRowInfo> DownloadOutTime;
 
         /// <summary>
-        /// Raised with the firmware size and the drive's total size when the drive lacks room.
+        /// Called with the firmware size and the drive's total size when the drive lacks room.
         /// </summary>
-        public event Action<long, long> LowDiskSpacCallBack;
+        public Action<long, long> LowDiskSpacCallBack;
 
         /// <summary>
         /// Called with the row once its firmware verified.
