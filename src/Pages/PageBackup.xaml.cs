@@ -36,7 +36,7 @@ namespace iAnyGo.Pages
 
 		private bool StoryboardTranslationIsPlaying = false;
 
-		AutoResetEvent hDisconnectedEvent = null;
+		AutoResetEvent reconnectedEvent = null;
 
 		private MessageDialog BackupWarningDlg = null;
 
@@ -48,8 +48,8 @@ namespace iAnyGo.Pages
 			_ViewModel = BackupViewModel.GetInstance();
 			this.DataContext = _ViewModel;
 
-			if (null == hDisconnectedEvent)
-				hDisconnectedEvent = new AutoResetEvent(false);
+			if (null == reconnectedEvent)
+				reconnectedEvent = new AutoResetEvent(false);
 		}
 
 		public override void OnApplyTemplate()
@@ -65,7 +65,7 @@ namespace iAnyGo.Pages
 				// Loaded can fire again when the page is shown again; the early-leave path below
 				// keeps the backup from restarting then. Assigned, not added, so the shared view
 				// model answers only this page, however many pages came before it.
-				_ViewModel.BackupCallback = new Action<DeviceService.BackupStatus>(ds);
+				_ViewModel.BackupCallback = BackupStatusChanged;
 
 				// The animation is started only once for the life of this control.
 				if (!StoryboardTranslationIsPlaying)
@@ -95,19 +95,19 @@ namespace iAnyGo.Pages
 				LeavePage = false;
 			}
 		}
-		private void ds(DeviceService.BackupStatus p)
+		private void BackupStatusChanged(DeviceService.BackupStatus status)
 		{
 			// The status is stored on the calling thread before the UI update is queued.
-			_ViewModel.backupState = p;
+			_ViewModel.backupState = status;
 			DispatcherHelper.CheckBeginInvokeOnUI(() =>
 			{
-				switch (p)
+				switch (status)
 				{
 					case DeviceService.BackupStatus.BackupStatus_Suc:
 					// An unknown status is treated like success: the timer stops and the success
 					// grid shows.
 					case DeviceService.BackupStatus.BackupStatus_Unkown:
-						if (DeviceService.BackupStatus.BackupStatus_Suc == p)
+						if (DeviceService.BackupStatus.BackupStatus_Suc == status)
 							iAnyGo.Helper.WebLogHelper.WriteWebLog(WebLogWrapper.UserOperations.BACKUP_SUC);
 						if (_ViewModel.BackupTimer != null)
 						{
@@ -126,7 +126,7 @@ namespace iAnyGo.Pages
 						UpdateUI(BackupStep.BackupStep_Suc);
 						break;
 					case DeviceService.BackupStatus.BackupStatus_Fail:
-						if (DeviceService.BackupStatus.BackupStatus_Suc == p)
+						if (DeviceService.BackupStatus.BackupStatus_Suc == status)
 							iAnyGo.Helper.WebLogHelper.WriteWebLog(WebLogWrapper.UserOperations.BACKUP_SUC);
 						if (_ViewModel.BackupTimer != null)
 						{
@@ -242,7 +242,6 @@ namespace iAnyGo.Pages
 				return;
 			}
 			LeavePage = true;
-			var mainFrame = VisualTreeHelper.GetParentObject<PeldabexFrame>(this, "mainFrame");
 			PagesManager.GoToPage("/Pages/PageRestore.xaml", null);
 		}
 
@@ -284,11 +283,11 @@ namespace iAnyGo.Pages
                                 {
                                     // Reset drops a signal left from an earlier reconnect, so only
                                     // a reconnect from now on counts.
-                                    hDisconnectedEvent.Reset();
+                                    reconnectedEvent.Reset();
                                     // If the device is back as Normal or Initializing within 3000
                                     // ms, such as after a reboot, the page stays; otherwise it
                                     // goes to PageUpDown.
-                                    if (!hDisconnectedEvent.WaitOne(3000))
+                                    if (!reconnectedEvent.WaitOne(3000))
                                     {
                                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                         {
@@ -302,7 +301,7 @@ namespace iAnyGo.Pages
 							break;
                         case DeviceState.Normal:
 						case DeviceState.Initializing:
-							hDisconnectedEvent.Set();
+							reconnectedEvent.Set();
 							break;
 					}
 				}
