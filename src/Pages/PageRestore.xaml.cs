@@ -106,9 +106,9 @@ namespace iAnyGo.Pages
 
         private void ButtonBack_Click(object sender, RoutedEventArgs e)
         {
-            // A State of -1 or Recovery means the device cannot simply be left; the user is shown
+            // A State of Unknown or Recovery means the device cannot simply be left; the user is shown
             // recovery-mode instructions instead of going back.
-            if ((int)DeviceManager.GetInstance().CurrentDevice.State == -1 || 
+            if (DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Unknown || 
                 DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Recovery
                 )
             {
@@ -126,13 +126,13 @@ namespace iAnyGo.Pages
         /// <summary>
         /// 刷机结束回调
         /// </summary>
-        /// <param name="bRestoreSuc"></param>
-        public void UpdateRestoreUI(RepairSystemStatus bRestoreSuc)
+        /// <param name="status"></param>
+        public void UpdateRestoreUI(RepairSystemStatus status)
         {
             try
             {
                 // Repairing is a progress tick, not a result, so it must not reset the panels.
-                if (bRestoreSuc == RepairSystemStatus.Repairing) return;
+                if (status == RepairSystemStatus.Repairing) return;
                     // Every panel is hidden first, so at most the one chosen below, or the
                     // progress grid on Start, is visible.
                     Grid_Restoring.Visibility = System.Windows.Visibility.Hidden;
@@ -144,24 +144,24 @@ namespace iAnyGo.Pages
                 AdvanceDowngradeFailed.Visibility = System.Windows.Visibility.Hidden;
                 EnterRecoveryMode.Visibility = System.Windows.Visibility.Hidden;
                 EnterDfuMode.Visibility = System.Windows.Visibility.Hidden;
-                if (bRestoreSuc == RepairSystemStatus.Succeed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_UPGRADE)
+                if (status == RepairSystemStatus.Succeed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_UPGRADE)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_UPGRADE_SUC);
                     UpgradeSuc.Visibility = System.Windows.Visibility.Visible;
                 }
-                if (bRestoreSuc == RepairSystemStatus.Failed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_UPGRADE)
+                if (status == RepairSystemStatus.Failed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_UPGRADE)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_UPGRADE_UNSUC);
                     UpgradeFailed.Visibility = System.Windows.Visibility.Visible;
                 }
                 // The plain downgrade panels apply only to a first attempt; after Try Again or
                 // Downgrade Again, IsReRestore routes the result to the advanced panels below.
-                if (bRestoreSuc == RepairSystemStatus.Succeed && IsReRestore == false && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
+                if (status == RepairSystemStatus.Succeed && IsReRestore == false && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_DOWNGRADE_SUC);
                     DowngradeSuc.Visibility = System.Windows.Visibility.Visible;
                 }
-                if (bRestoreSuc == RepairSystemStatus.Failed && IsReRestore == false  && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
+                if (status == RepairSystemStatus.Failed && IsReRestore == false  && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && RestoreHelper.GetInstance().CurrentRestoreMode != RestoreMode.Advance)
                 {
                     WebLogHelper.WriteWebLog(UserOperations.STA_DOWNGRADE_UNSUC);
 
@@ -182,7 +182,7 @@ namespace iAnyGo.Pages
                 }
                 // Advance mode or a re-restore shows only the advanced panels; the plain downgrade
                 // blocks above skip Advance mode.
-                if (bRestoreSuc == RepairSystemStatus.Succeed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && 
+                if (status == RepairSystemStatus.Succeed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE && 
                     (RestoreHelper.GetInstance().CurrentRestoreMode == RestoreMode.Advance || IsReRestore == true))
                 {
                     WebLogHelper.WriteWebLog(UserOperations.ADVANCE_DOWNGRADE_SUC);
@@ -192,7 +192,7 @@ namespace iAnyGo.Pages
                         WebLogHelper.WriteWebLog(UserOperations.ADVACE_DOWNGRADE_SUC_AFTER_FAILED);
                     AdvanceDowngradeSuc.Visibility = System.Windows.Visibility.Visible;
                 }
-                if (bRestoreSuc == RepairSystemStatus.Failed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE &&
+                if (status == RepairSystemStatus.Failed && RestoreHelper.GetInstance().CurrentRestoreType == RestoreType.RESTORE_TYPE_DOWNGRADE &&
                     (RestoreHelper.GetInstance().CurrentRestoreMode == RestoreMode.Advance || IsReRestore == true))
                 {
                     WebLogHelper.WriteWebLog(UserOperations.ADVANCE_DOWNGRADE_UNSUC);
@@ -202,7 +202,7 @@ namespace iAnyGo.Pages
                 }
                 // Back stays disabled while a restore is starting and is enabled again on any
                 // result.
-                if (bRestoreSuc == RepairSystemStatus.Start)
+                if (status == RepairSystemStatus.Start)
                 {
                     Grid_Restoring.Visibility = System.Windows.Visibility.Visible;
                     ButtonBack.IsEnabled = false;
@@ -243,7 +243,7 @@ namespace iAnyGo.Pages
             // Advanced downgrade needs the device out of the recovery state first; the restore
             // continues from the device-mode handler once the phone reports NormalRecovery.
             if (DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Recovery ||
-                (int)DeviceManager.GetInstance().CurrentDevice.State == -1
+                DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Unknown
                 )
             {
                 ButtonBack.IsEnabled = false;
@@ -257,7 +257,7 @@ namespace iAnyGo.Pages
         {
             IsReRestore = true;
             if (DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Recovery ||
-                (int)DeviceManager.GetInstance().CurrentDevice.State == -1)
+                DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Unknown)
             {
                 ButtonBack.IsEnabled = false;
                 EnterRecoveryMode.Visibility = System.Windows.Visibility.Visible;
@@ -417,7 +417,7 @@ namespace iAnyGo.Pages
         {
             IsReRestore = true;
             if (DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Recovery ||
-                (int)DeviceManager.GetInstance().CurrentDevice.State == -1
+                DeviceManager.GetInstance().CurrentDevice.State == DeviceState.Unknown
                 )
             { 
                 ButtonBack.IsEnabled = false;
