@@ -37,8 +37,7 @@ namespace iAnyGo.Dialog
             // culture's; e.g. "dd.MM.yyyy" builds "{0:dd.MM.yyyy}".
             this.tb_Date.Text = string.Format(LanguageHelper.GetInstance().CurrentLanguage.LanguageCulture, "{0:" + LanguageHelper.GetInstance().CurrentLanguage.LanguageCulture.DateTimeFormat.ShortDatePattern + "}", modifyTime);
 
-            var linkURl = VersionManager.GetInstance().GetCurrentVersionLinkInfo("home").ToString();
-            this.link_Home.Text=linkURl;
+            this.link_Home.Text = VersionManager.GetInstance().GetCurrentVersionLinkInfo("home").ToString();
 
             base.OnApplyTemplate();
         }

@@ -231,7 +231,7 @@ namespace iAnyGo.Helper
                     if (suc)
                     {
                         List<FirmwareInfo> info = node.Where(root => root.Key.Equals("MobileDeviceSoftwareVersionsByVersion")).
-                                                 SelectMany(firmware => ReadRestores(firmware.Value, deviceType)).ToList().Distinct().ToList();
+                                                 SelectMany(firmware => ReadRestores(firmware.Value, deviceType)).Distinct().ToList();
 
 
 

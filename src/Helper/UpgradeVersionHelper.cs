@@ -84,7 +84,6 @@ namespace iAnyGo.Helper
                         JsonSerializer ser = new JsonSerializer();
                         JsonReader reader = new JsonTextReader(sr);
 
-                        Hashtable files = new Hashtable();
                         // ResDict is replaced only by a successful parse; on failure the previous
                         // dictionary stays and false is returned.
                         ResDict = ser.Deserialize<Hashtable>(reader);
@@ -202,8 +201,7 @@ namespace iAnyGo.Helper
 
                     foreach (var token in ResDictList)
                     {
-                        FirmwareInfo firmwareInfo;
-                        firmwareInfo = new FirmwareInfo();
+                        FirmwareInfo firmwareInfo = new FirmwareInfo();
 
                         firmwareInfo.FirmwareURL = (String)token["url"];
                         // bytesize is stored as a string; a non-numeric value throws, and the

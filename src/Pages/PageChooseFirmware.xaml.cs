@@ -3,7 +3,6 @@ using iAnyGo.Helper;
 using iAnyGo.Manager;
 using iAnyGo.ViewModel;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,11 +24,9 @@ namespace iAnyGo.Pages
     {
         private readonly ChooseFirmwareViewModel _viewModel;
         private static readonly Object modeObject = new Object();
-        private Dictionary<string, string> localConfigDic;
         private bool LeavePage = false;
         private bool WhetherGoBackupPage = false;
         private readonly string FirmwareInfoFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\FirmwareConfig.json");
-        private readonly string ConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\Config.json");
         MessageDialog downloadOutTimeDialog = null;
         private static EventHandler<NetworkStatusChangedArgs> networkHandler;
         TrustDialog trustDialog = null;
